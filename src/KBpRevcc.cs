@@ -41,7 +41,7 @@ namespace KBpRevccBD
       /// Rebuilds the channel from the host and endpoint saved by Set_Appserver, then replays the
       /// last login packet saved by ProgramLogin. Both must have been called before, because the
       /// service contract requires a session and a new channel starts a new one. A login result of
-      /// 1 aborts the reconnection with the server's error text.
+      /// 1 (login denied, or no answer from the server) aborts the reconnection with its error text.
       /// </summary>
       private void InicializaServer()
           {
@@ -87,16 +87,9 @@ namespace KBpRevccBD
                   }
               return (object)ret_obj;
               }
-          catch (TimeoutException)
+          catch (TimeoutException TmoExc)
               {
-              InicializaServer();
-              object ret_obj;
-              ret_obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-              if (ret_obj == null)
-                  {
-                  return DBNull.Value;
-                  }
-              return (object)ret_obj;
+              throw new COMException(TmoExc.GetType().FullName + Message);
               }
           catch (Exception Ex)
               {
@@ -314,13 +307,13 @@ namespace KBpRevccBD
               {
               p_data_out = 0;
               p_txtError = ComExc.Message;
-              return 0;
+              return 1;
               }
           catch (TimeoutException TmoExc)
               {
               p_data_out = 0;
               p_txtError = TmoExc.Message;
-              return 0;
+              return 1;
               }
           catch (Exception Ex)
               {
@@ -514,15 +507,9 @@ namespace KBpRevccBD
               pDataOUT = ArrOut;
               return Resultado;
               }
-          catch (TimeoutException)
+          catch (TimeoutException TmoExc)
               {
-              InicializaServer();
-              Object[] ArrDataIN = (Object[])pDataIN;
-              object[] ArrOut;
-              int Resultado;
-              Resultado = com.EjecutarSQL(ArrDataIN, out ArrOut, out pStError);
-              pDataOUT = ArrOut;
-              return Resultado;
+              throw new COMException(TmoExc.GetType().FullName + "  " + Message);
               }
           catch (Exception Ex)
               {
@@ -535,12 +522,16 @@ namespace KBpRevccBD
 
       /// <summary>
       /// The host and endpoint are stored so InicializaServer can build a fresh channel later. Each
-      /// call replaces com with a new channel.
+      /// call aborts the previous channel and replaces com with a new one.
       /// </summary>
       public void Set_Appserver(string valueA, string valueB)
           {
           g_valueA = valueA;
           g_valueB = valueB;
+          if (com != null)
+              {
+              ((System.ServiceModel.IClientChannel)com).Abort();
+              }
           com = new ServiceWrapper<KBpRevccBD.ServiceReference.IKBpRevccWCF>(valueA, valueB).Channel; ;
           }
 

@@ -3,8 +3,11 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using System.Text;
+using System.Threading.Tasks;
 using KBpRevccBD;
 using Xunit;
 
@@ -40,6 +43,14 @@ namespace KBpRevccBD.Tests
           {
           Dispose();
           Iniciar();
+          }
+
+      /// <summary>
+      /// Envía al proceso del servidor la señal dada (STOP lo detiene, CONT lo reanuda).
+      /// </summary>
+      public void Senal(string senal)
+          {
+          Process.Start("kill", new[] { "-" + senal, Proceso.Id.ToString() }).WaitForExit();
           }
 
       public void Dispose()
@@ -81,6 +92,33 @@ namespace KBpRevccBD.Tests
           {
           Assert.Equal(0, kb.EjecutarSQL(entrada, out object salida, out string error));
           return (object[])salida;
+          }
+
+      /// <summary>
+      /// Crea la tabla y le hace llamada desde una sesión que espera su respuesta un segundo,
+      /// mientras el servidor está detenido dos: el servidor la aplica después de que el cliente dejó
+      /// de esperar. La llamada debe terminar en COMException y aplicarse una sola vez (se espera
+      /// hasta cinco segundos a que el servidor la aplique). Después se reinicia el servidor, que
+      /// bajo Mono tarda en aceptar conexiones tras perder la del cliente.
+      /// </summary>
+      void SinRespuestaATiempo(string tabla, Action<KBpRevcc> llamada)
+          {
+          KBpRevcc lento = Conectar(), testigo = Conectar();
+          Sql(lento, "create table " + tabla + "(a int)");
+          ((IContextChannel)typeof(KBpRevcc).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(lento)).OperationTimeout = TimeSpan.FromSeconds(1);
+          Servidor.Senal("STOP");
+          Task reanudar = Task.Delay(2000).ContinueWith(t => Servidor.Senal("CONT"));
+          Exception error = Record.Exception(() => llamada(lento));
+          reanudar.Wait();
+          object[] filas = Sql(testigo, "select count(*) from " + tabla);
+          for (int i = 0; i < 20 && "0".Equals(filas[1]); i++)
+              {
+              System.Threading.Thread.Sleep(250);
+              filas = Sql(testigo, "select count(*) from " + tabla);
+              }
+          Servidor.Reiniciar();
+          Assert.Contains("El tiempo de inactividad", Assert.IsType<COMException>(error).Message);
+          Assert.Equal(new object[] { "count(*)", "1" }, filas);
           }
 
       [Fact]
@@ -163,6 +201,7 @@ namespace KBpRevccBD.Tests
           Assert.Equal(1, kb.EjecutarSQL(new object[] { "select * from nada" }, out object salida, out string error));
           Assert.Contains("nada", error);
           Assert.Empty((object[])salida);
+          SinRespuestaATiempo("sl", lento => lento.EjecutarSQL(new object[] { "insert into sl values (1)" }, out _, out _));
           }
 
       [Fact]
@@ -200,6 +239,7 @@ namespace KBpRevccBD.Tests
           Assert.Equal(new object[] { "count(*)", "0" }, Sql(kb, "select count(*) from w"));
           Assert.Equal("@p1\t@p2\n5\tx", Texto(kb.AS_DataRequest("w", new object[] { 5, "x" })));
           Assert.Equal("@p1\n", Texto(kb.AS_DataRequest("w", DBNull.Value)));
+          SinRespuestaATiempo("wl", lento => lento.AS_ApplyUpdates("wl", Encoding.UTF8.GetBytes("a\n1"), 0, out _, ref dueno));
           }
 
       [Fact]

@@ -272,6 +272,8 @@ namespace AppServer
 
       public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
           {
+          // Sin operación en curso (p. ej. el cliente ya cerró la conexión) no hay a quién responder.
+          if (OperationContext.Current == null) { return; }
           fault = Message.CreateMessage(version, MessageFault.CreateFault(FaultCode.CreateSenderFaultCode(null), error.Message), null);
           fault.Headers.RelatesTo = OperationContext.Current.IncomingMessageHeaders.MessageId;
           }
