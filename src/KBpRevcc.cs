@@ -1,4 +1,3 @@
-using Microsoft.Win32;
 using System;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
@@ -518,7 +517,7 @@ namespace KBpRevccBD
           }
       #endregion
 
-      #region conexion con whf
+      #region conexion con wcf
 
       /// <summary>
       /// The host and endpoint are stored so InicializaServer can build a fresh channel later. Each
@@ -532,7 +531,7 @@ namespace KBpRevccBD
               {
               ((System.ServiceModel.IClientChannel)com).Abort();
               }
-          com = new ServiceWrapper<KBpRevccBD.ServiceReference.IKBpRevccWCF>(valueA, valueB).Channel; ;
+          com = new ServiceWrapper<KBpRevccBD.ServiceReference.IKBpRevccWCF>(valueA, valueB).Channel;
           }
 
       private void OnChannelFaulted(object sender, EventArgs e)
