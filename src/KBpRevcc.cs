@@ -69,7 +69,7 @@ namespace KBpRevccBD
                   {
                   return DBNull.Value;
                   }
-              return (object)ret_obj;
+              return ret_obj;
               }
           catch (FaultException FExc)
               {
@@ -84,7 +84,7 @@ namespace KBpRevccBD
                   {
                   return DBNull.Value;
                   }
-              return (object)ret_obj;
+              return ret_obj;
               }
           catch (TimeoutException TmoExc)
               {
@@ -103,14 +103,14 @@ namespace KBpRevccBD
           if (CommandText == null) { CommandText = ""; }
           if (Params is DBNull) { Params = ""; }
           object[] parametros;
-          if (Params is Object[] && !(Params is DBNull))
+          if (Params is Object[])
               {
               parametros = (Object[])Params;
               }
           else
               {
               parametros = new object[1];
-              parametros[0] = (Object)Params;
+              parametros[0] = Params;
               }
           try
               {
@@ -436,9 +436,7 @@ namespace KBpRevccBD
           try
               {
               Object[] ArrDataIN = (Object[])pDataIN;
-              int retorno;
-              retorno = com.GenerarRMT(ArrDataIN);
-              return retorno;
+              return com.GenerarRMT(ArrDataIN);
               }
           catch (FaultException FExc)
               {
