@@ -24,8 +24,8 @@ namespace KBpRevccBD
       private object g_data_in;
       private object g_data_out;
       private string g_Txterror;
-      private string g_valueA;
-      private string g_valueB;
+      private string g_host;
+      private string g_endpoint;
 
       #endregion
 
@@ -44,7 +44,7 @@ namespace KBpRevccBD
       /// </summary>
       private void InicializaServer()
           {
-          this.Set_Appserver(g_valueA, g_valueB);
+          this.Set_Appserver(g_host, g_endpoint);
           if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
               {
               throw new COMException(g_Txterror);
@@ -523,8 +523,8 @@ namespace KBpRevccBD
       /// </summary>
       public void Set_Appserver(string valueA, string valueB)
           {
-          g_valueA = valueA;
-          g_valueB = valueB;
+          g_host = valueA;
+          g_endpoint = valueB;
           if (com != null)
               {
               ((System.ServiceModel.IClientChannel)com).Abort();
