@@ -21,10 +21,10 @@ namespace KBpRevccBD
       /// <summary>
       /// Recibe paquete para inicializar programa.
       /// </summary>
-      /// <param name="p_data_in">Paquete de datos conformato requerido.</param>
+      /// <param name="p_data_in">Paquete de datos con formato requerido.</param>
       /// <param name="p_data_out">Paquete de datos retornado.</param>
       /// <param name="p_txtError">Descripción de error</param>
-      /// <returns>0 Acceso Conforme-1 Acceso Denegado.</returns>
+      /// <returns>0 Acceso Conforme, 1 Acceso Denegado.</returns>
       int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
       /// <summary>
